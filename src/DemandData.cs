@@ -113,7 +113,7 @@ namespace MiviZa.Bavaria.BavariaKeyGen
 			text.AppendLine();
 			text.AppendLine("Прошу открыть доступ к серверу СО ЕЭС \"База аварийности\"");
 			text.AppendLine();
-			text.AppendLine("********************************************************************************");
+			text.AppendLine(Delimiter);
 			text.AppendLine();
 			text.Append("Название организации: ");
 			text.AppendLine(this.Name);
@@ -130,7 +130,7 @@ namespace MiviZa.Bavaria.BavariaKeyGen
 			text.Append("Код компьютера: ");
 			text.AppendLine(this.Hash);
 			text.AppendLine();
-			text.AppendLine("********************************************************************************");
+			text.AppendLine(Delimiter);
 			return text.ToString();
 		}
 
@@ -138,7 +138,7 @@ namespace MiviZa.Bavaria.BavariaKeyGen
 		{
 			System.Text.StringBuilder text = new System.Text.StringBuilder();
 			text.AppendLine();
-			text.AppendLine("********************************************************************************");
+			text.AppendLine(Delimiter);
 			text.AppendLine();
 			text.Append("Название организации: ");
 			text.AppendLine(this.Name);
@@ -155,7 +155,7 @@ namespace MiviZa.Bavaria.BavariaKeyGen
 			text.Append("Код компьютера: ");
 			text.AppendLine(this.Hash);
 			text.AppendLine();
-			text.AppendLine("********************************************************************************");
+			text.AppendLine(Delimiter);
 			return text.ToString();
 		}
 
@@ -166,7 +166,7 @@ namespace MiviZa.Bavaria.BavariaKeyGen
 		/// </summary>
 		public bool Parse(string text)
 		{
-			int start = text.IndexOf("********************************************************************************");
+			int start = text.IndexOf(Delimiter);
 			bool result;
 			if (start < 0)
 			{
@@ -174,7 +174,7 @@ namespace MiviZa.Bavaria.BavariaKeyGen
 			}
 			else
 			{
-				int end = text.IndexOf("********************************************************************************", start + 1);
+				int end = text.IndexOf(Delimiter, start + 1);
 				if (end < 0)
 				{
 					result = false;
@@ -188,7 +188,7 @@ namespace MiviZa.Bavaria.BavariaKeyGen
 					{
 						System.Environment.NewLine
 					}, System.StringSplitOptions.RemoveEmptyEntries);
-					values = System.Linq.Enumerable.ToArray<string>(System.Linq.Enumerable.Where<string>(values, (string t) => t.Length > 0 && t != "********************************************************************************"));
+					values = System.Linq.Enumerable.ToArray<string>(System.Linq.Enumerable.Where<string>(values, (string t) => t.Length > 0 && t != Delimiter));
 					// An empty field still yields its "Label: " line, so a well-formed request
 					// always gives exactly five lines, in the order ToShortString writes them.
 					if (values.Length != 5)
