@@ -47,7 +47,7 @@ namespace MiviZa.Bavaria.BavariaKeyGen
 			if (string.IsNullOrEmpty(this.Name))
 			{
 				this.BadField = "Name";
-				result = "\u041dе заполнено поле 'Название организации'";
+				result = "Не заполнено поле 'Название организации'";
 			}
 			else
 			{
